@@ -1,0 +1,34 @@
+using System.Threading.Tasks;
+using Shiny.Push;
+
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+
+
+namespace LocationConfirm;
+
+public class PushDelegate : IPushDelegate
+{
+    public async Task OnEntry(PushNotification notification)
+    {
+
+    }
+    /// <summary>
+    /// Turns each received push into a local notification. This assumes the current activity is a
+    /// MainActivity.
+    /// </summary>
+    public async Task OnReceived(PushNotification notification)
+    {
+        var context = Platform.CurrentActivity;
+        MainActivity activity = (MainActivity)context;
+        activity.GenerateNotification(notification.Notification.Title, notification.Notification.Message);
+    }
+    public async Task OnNewToken(string token)
+    {
+
+    }
+    public async Task OnUnRegistered(string token)
+    {
+
+    }
+}
