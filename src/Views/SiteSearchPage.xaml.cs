@@ -1,7 +1,3 @@
-using LocationConfirm.Data;
-using LocationConfirm.Interface;
-using LocationConfirm.Models;
-using LocationConfirm.Resx;
 using Microsoft.Maui.Controls;
 
 namespace LocationConfirm.Views
