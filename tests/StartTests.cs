@@ -81,4 +81,14 @@ public class StartTests
         using PhoneDriver phone = new(first.Data);
         phone.WaitFor("== home", "lblCompany: Older Ltd");
     }
+
+    [Fact]
+    public void PushMessagesBecomeNotificationsOnTheGeneralChannel()
+    {
+        using PhoneDriver phone = new();
+        phone.WaitFor("== import");
+        phone.Send("push Rota | Shift changed");
+        phone.Send("push Site | Gate 2 closed");
+        phone.WaitFor("** notification on channel General: Rota | Shift changed", "** notification on channel General: Site | Gate 2 closed");
+    }
 }

@@ -90,6 +90,10 @@ public static class Phone
                 string[] szLon = sz[2].Split(' ');
                 m_fix = new Location(double.Parse(sz[1], CultureInfo.InvariantCulture), double.Parse(szLon[0], CultureInfo.InvariantCulture)) { IsFromMockProvider = szLon.Length > 1 && szLon[1] == "mock" };
                 break;
+            case "push":
+                string[] szPush = string.Join(' ', sz[1..]).Split(" | ", 2);
+                Shiny.Push.FirebaseDelivery.Deliver(szPush[0], szPush.Length > 1 ? szPush[1] : "");
+                break;
             default:
                 Console.WriteLine("?? not done: " + string.Join(' ', sz));
                 break;

@@ -39,4 +39,14 @@ namespace Shiny.Push
     public record Notification(string? Title, string? Message);
 
     public record PushNotification(Notification Notification);
+
+    // Firebase delivering a message to the phone: it is handed to the app's delegate on the main thread.
+    public static class FirebaseDelivery
+    {
+        public static void Deliver(string title, string message)
+        {
+            IPushDelegate pushDelegate = Host.Services.GetRequiredService<IPushDelegate>();
+            MainThread.BeginInvokeOnMainThread(() => pushDelegate.OnReceived(new PushNotification(new Notification(title, message))));
+        }
+    }
 }
