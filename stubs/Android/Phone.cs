@@ -103,8 +103,6 @@ public static class Phone
     // Prints the top page when it has changed: each visible element that has a name, with its state.
     static void Show()
     {
-        if (m_activity == null)
-            return;
         StringBuilder sb = new StringBuilder("== " + TopPage.GetType().Name + "\n");
         Describe(TopPage, sb);
         if (sb.ToString() != m_szScreen)
@@ -179,12 +177,13 @@ public static class Phone
         public void Clear(string? sharedName) => throw new NotSupportedException();
     }
 
-    // The GPS: it answers the fix that the gps command set, taken now, or fails as a phone with location off does.
+    // The GPS: it answers the fix that the gps command set, taken now (in UTC, as Android gives it), or fails as a
+    // phone with location off does.
     class PhoneGps : IGeolocation
     {
         public Task<Location?> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) =>
             m_fix == null ? throw new FeatureNotEnabledException("Location services are not enabled on the device.")
-                : Task.FromResult<Location?>(new Location(m_fix.Latitude, m_fix.Longitude, DateTimeOffset.Now) { IsFromMockProvider = m_fix.IsFromMockProvider });
+                : Task.FromResult<Location?>(new Location(m_fix.Latitude, m_fix.Longitude, DateTimeOffset.UtcNow) { IsFromMockProvider = m_fix.IsFromMockProvider });
 
         public Task<Location?> GetLastKnownLocationAsync() => throw new NotSupportedException();
         public bool IsListeningForeground => false;
