@@ -69,7 +69,7 @@ namespace brariTia_v3.Utilities
         }
 
         /// <summary>
-        /// GETs m_szServer/szFunction. The handlers run on the calling (main) thread, as the awaits come back to it.
+        /// GETs m_szServer/szFunction (bPost is false: every call is a GET). The handlers run on the calling (main) thread, as the awaits come back to it.
         /// A failed call is tried three times a second apart when bRetry is set, then handed to onFail.
         /// </summary>
         public async void CallServerFunctionRetry(string szFunction, bool bPost, Func<string, bool> onSuccess, Func<FailData, bool> onFail, bool bRetry)
