@@ -15,13 +15,13 @@ public class PushDelegate : IPushDelegate
     }
     /// <summary>
     /// Turns each received push into a local notification. This assumes the current activity is a
-    /// MainActivity.
+    /// MainActivity; with no current activity nothing is posted.
     /// </summary>
     public async Task OnReceived(PushNotification notification)
     {
         var context = Platform.CurrentActivity;
         MainActivity activity = (MainActivity)context;
-        activity.GenerateNotification(notification.Notification.Title, notification.Notification.Message);
+        activity?.GenerateNotification(notification.Notification.Title, notification.Notification.Message);
     }
     public async Task OnNewToken(string token)
     {

@@ -81,6 +81,21 @@ public class ClockingTests(ServerFixture server) : IClassFixture<ServerFixture>
         phone.Send("tap btnBack");
         phone.WaitFor("== home", "btnClockIn: [Clock In]\n", "btnClockOut: [Clock Out]\n");
         Assert.DoesNotContain("buttonID=1003", server.Output);
+        // Before a server's reply fills the site or division picker, nothing is selected in it.
+        foreach (string? szSiteList in new[] { null, SiteList })
+        {
+            Dictionary<string, string> more = new() { ["Name"] = "Evretor" };
+            if (szSiteList != null)
+                more["SiteList"] = szSiteList;
+            using PhoneDriver waiting = StartPhone(DeadServer, "1003", more);
+            waiting.Send("tap btnClockIn");
+            waiting.WaitFor("== clientselect");
+            if (szSiteList != null)
+                waiting.Send("pick cbClients 1");
+            waiting.Send("tap btnOK");
+            waiting.Send("tap btnBack");
+            waiting.WaitFor("== home");
+        }
     }
 
     [Fact]
@@ -100,9 +115,12 @@ public class ClockingTests(ServerFixture server) : IClassFixture<ServerFixture>
         preferences["Server"] = server.Url;
         using PhoneDriver again = new(phone.Data, preferences);
         again.WaitFor("== home", "Clockings Stored on the phone: 2", "frmColour: Orange");
+        // A second tap while the transfer runs starts no second one.
+        again.Send("tap btnTransfer");
         again.Send("tap btnTransfer");
         again.WaitFor("lblMessage: Clocking Saved\n    Clocking Saved", "frmColour: LightGreen");
         string szOutput = server.Output;
+        Assert.Single(szOutput.Split("buttonID=1004, direction=In").Skip(1));
         Assert.True(szOutput.IndexOf("buttonID=1004, direction=In") < szOutput.IndexOf("buttonID=1004, direction=Out"));
     }
 

@@ -83,8 +83,10 @@ public class StartTests
     }
 
     [Fact]
-    public void PushMessagesBecomeNotificationsOnTheGeneralChannel()
+    public async Task PushMessagesBecomeNotificationsOnTheGeneralChannel()
     {
+        // In this process no activity is current, as when the app is in the background: nothing is posted.
+        await new PushDelegate().OnReceived(new Shiny.Push.PushNotification(new Shiny.Push.Notification("Rota", "Shift changed")));
         using PhoneDriver phone = new();
         phone.WaitFor("== import");
         phone.Send("push Rota | Shift changed");

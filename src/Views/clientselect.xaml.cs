@@ -197,9 +197,9 @@ namespace LocationConfirm.Views
                 int idx = 1;
                 string szStored = "";
 
-                if (Preferences.Default.ContainsKey("Divisions"))
+                if (Preferences.Default.ContainsKey("Division"))
                 {
-                    szStored = Preferences.Default.Get("Divisions","");
+                    szStored = Preferences.Default.Get("Division","");
                 }
 
                 foreach (string[] dvrrr in szDivisionRows)
@@ -226,13 +226,13 @@ namespace LocationConfirm.Views
         private void OK_Tapped(object sender, EventArgs e)
         {
 
-            if (cbClients.SelectedIndex == 0)
+            if (cbClients.SelectedIndex <= 0)
             {
                 DisplayAlert("Site", "Please select a site or cancel clocking", "Close");
                 return;
             }
 
-            if (cbDivisions.SelectedIndex == 0 && bShowDivisions)
+            if (cbDivisions.SelectedIndex <= 0 && bShowDivisions)
             {
                 DisplayAlert("Site", "Please select a division or cancel clocking", "Close");
                 return;

@@ -11,6 +11,8 @@ public partial class home : ContentPage
     /// page.
     /// </summary>
     public static home ip;
+    // True while a chain of stored clockings is being sent.
+    private bool bSending;
     public home()
 	{
 		InitializeComponent();
@@ -77,13 +79,14 @@ public partial class home : ContentPage
     }
 
     /// <summary>
-    /// Only starts the first send; HandleClock2 continues with the rest. Always returns true, even
-    /// when nothing is queued.
+    /// Only starts the first send; HandleClock2 continues with the rest. Starts nothing while that
+    /// chain is still running. Always returns true, even when nothing is queued.
     /// </summary>
     public bool SendFailData()
     {
-        if (App.fds.Count > 0)
+        if (App.fds.Count > 0 && !bSending)
         {
+            bSending = true;
             FailData fd = (FailData)App.fds[0];
             App.mp.CallServerFunctionRetry(fd.function, false, HandleClock2, HandleClockFail2, true);
         }
@@ -109,6 +112,7 @@ public partial class home : ContentPage
             FailData fd = (FailData)App.fds[0];
             App.mp.CallServerFunctionRetry(fd.function, false, HandleClock2, HandleClockFail2, true);
         }
+        else bSending = false;
         return true;
 
 
@@ -205,6 +209,7 @@ public partial class home : ContentPage
     /// </summary>
     public bool HandleClockFail2(FailData fd)
     {
+        bSending = false;
         if (App.fds.Count > 5)
         {
             lblMessage.Text += "Clockings Stored on the phone: " + App.fds.Count.ToString() + "\r\nError:" + fd.error + "\r\nThere are more than 5 clockings stored on your phone. Please contact the office and relay the error message on screen";
@@ -292,11 +297,12 @@ public partial class home : ContentPage
                     + App.Encrypt(App.mp.m_szUnit) + "&direction=" + App.Encrypt(dirn) + "&latitude=" + App.Encrypt(location.Latitude.ToString()) + "&longitude=" + App.Encrypt(location.Longitude.ToString()) + "&geotime="
                     + App.Encrypt(dtGeo.ToString("yyyy-MM-dd HH:mm:ss")) + "&appid=" + App.Encrypt(App.mp.m_szID + " - " + App.m_szUnique) + "&division=" + App.Encrypt(divisionDescription) + "&rotaid=" + szRotaid;
                 App.mp.CallServerFunctionRetry(CallPath, false, HandleClock, HandleClockFail, true);
-                // The site is kept after clocking in and cleared on clocking out, without waiting
-                // for the server reply.
+                // The site and division are kept after clocking in and cleared on clocking out,
+                // without waiting for the server reply.
                 if (dirn == "In")
                     Preferences.Default.Set<string>("Site", szSite);
                 else Preferences.Default.Set<string>("Site", "");
+                Preferences.Default.Set<string>("Division", dirn == "In" ? divisionDescription : "");
             }
             else
             {
