@@ -113,16 +113,16 @@ namespace LocationConfirm.Views
             szFilter = App.mp.getReturnedRows(szIn);
             if (szFilter.Length > 0)
             {
-                foreach (string[] siterr in szAllSites)
+                foreach (string[] siteRow in szAllSites)
                 {
-                    foreach (string[] filterrr in szFilter)
+                    foreach (string[] filterRow in szFilter)
                     {
-                        if (siterr[2] == filterrr[1])
+                        if (siteRow[2] == filterRow[1])
                         {
                             FilteredSite tmp = new FilteredSite();
-                            tmp.ID = siterr[2];
-                            tmp.site = siterr[0]; //Name
-                            tmp.OnlineID = siterr[1];
+                            tmp.ID = siteRow[2];
+                            tmp.site = siteRow[0]; //Name
+                            tmp.OnlineID = siteRow[1];
                             szFilteredSites.Add(tmp);
                         }
                     }
@@ -130,12 +130,12 @@ namespace LocationConfirm.Views
             }
             else //No site filtering required
             {
-                foreach (string[] siterr in szAllSites)
+                foreach (string[] siteRow in szAllSites)
                 {
                     FilteredSite tmp = new FilteredSite();
-                    tmp.ID = siterr[2];
-                    tmp.site = siterr[0]; //Name
-                    tmp.OnlineID = siterr[1];
+                    tmp.ID = siteRow[2];
+                    tmp.site = siteRow[0]; //Name
+                    tmp.OnlineID = siteRow[1];
                     szFilteredSites.Add(tmp);
                 }
             }
@@ -173,10 +173,10 @@ namespace LocationConfirm.Views
                     szStored = Preferences.Default.Get("Site", "");
                 }
 
-                foreach (FilteredSite strl in szIn)
+                foreach (FilteredSite sitefs in szIn)
                 {
-                    cbClients.Items.Add(strl.site);
-                    if(szStored == strl.site && m_dirn=="Out")
+                    cbClients.Items.Add(sitefs.site);
+                    if(szStored == sitefs.site && m_dirn=="Out")
                     {
                         cbClients.SelectedIndex = idx;
                     }
@@ -202,10 +202,10 @@ namespace LocationConfirm.Views
                     szStored = Preferences.Default.Get("Division","");
                 }
 
-                foreach (string[] dvrrr in szDivisionRows)
+                foreach (string[] divisionRow in szDivisionRows)
                 {
-                    cbDivisions.Items.Add(dvrrr[0]);
-                    if (szStored == dvrrr[0] && m_dirn == "Out")
+                    cbDivisions.Items.Add(divisionRow[0]);
+                    if (szStored == divisionRow[0] && m_dirn == "Out")
                     {
                         cbDivisions.SelectedIndex = idx;
                     }
