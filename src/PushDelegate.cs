@@ -19,8 +19,7 @@ public class PushDelegate : IPushDelegate
     /// </summary>
     public async Task OnReceived(PushNotification notification)
     {
-        var context = Platform.CurrentActivity;
-        MainActivity activity = (MainActivity)context;
+        MainActivity activity = (MainActivity)Platform.CurrentActivity;
         activity?.GenerateNotification(notification.Notification.Title, notification.Notification.Message);
     }
     public async Task OnNewToken(string token)

@@ -281,7 +281,7 @@ public partial class home : ContentPage
             // A null location re-enables the buttons but shows no message and stores nothing.
             if (location != null)
             {
-                DateTime dtGeo = ((System.DateTimeOffset)location.Timestamp).DateTime.ToLocalTime();
+                DateTime dtGeo = location.Timestamp.DateTime.ToLocalTime();
                 lblMessage.Text += "Location found\r\n";
                 lblMessage.Text += "Sending clocking data to server...\r\n";
                 btnTransfer.IsVisible = false;
