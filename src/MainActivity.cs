@@ -24,7 +24,7 @@ public class MainActivity : MauiAppCompatActivity
     public void CreateNotificationChannelIfNeeded()
     {
         // Notification channels exist only from API 26; older versions post without one.
-        if ((int)Build.VERSION.SdkInt >= 26) // Oreo
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
         {
             CreateNotificationChannel();
         }

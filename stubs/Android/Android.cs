@@ -16,7 +16,7 @@ namespace Android.OS
 {
     public class Bundle { }
 
-    public enum BuildVersionCodes { UpsideDownCake = 34 }
+    public enum BuildVersionCodes { O = 26, UpsideDownCake = 34 }
 
     public static class Build
     {
